@@ -14,6 +14,9 @@ namespace Launcher
         {
             DependencyService.Register<ErrorLogger>();
             DependencyService.Register<MockDataStore>();
+            DependencyService.Register<JsonSettings>();
+            DependencyService.Register<ProcessManager>();
+            DependencyService.Register<UriOpener>();
 
             // Runs before InitializeComponent, so a refused second copy never loads the theme or
             // sets MainPage.

@@ -91,6 +91,11 @@ namespace Launcher.ViewModels
                     await UpdateCheck();
                     return;
                 }
+                catch (OperationCanceledException)
+                {
+                    // Cancelled by CancelUpdateCommand, which already left the update paused.
+                    return;
+                }
                 catch (System.UnauthorizedAccessException ex)
                 {
                     IsUpdating = false;
@@ -216,6 +221,7 @@ namespace Launcher.ViewModels
                     UpdateIsAvailable = false;
                     UpdateCheckResult = UpdateModel.UpdateCheckResultEnum.InvalidPath;
                     MessagingCenter.Send(this, UpdateGameViewModel.Events.UpdateError, "Invalid Path");
+                    return;
                 }
                 if (UpdateIsAvailable)
                     MessagingCenter.Send(this, UpdateGameViewModel.Events.UpdateAvailable);

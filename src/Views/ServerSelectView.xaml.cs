@@ -50,6 +50,10 @@ namespace Launcher.Views
 
                 Grid.SetColumn(nameLabel, 0);
                 Grid.SetColumn(descriptionLabel, 1);
+                container.Children.Add(nameLabel);
+                container.Children.Add(descriptionLabel);
+                root.Children.Add(container);
+                _labels.Add(nameLabel);
             }
         }
 

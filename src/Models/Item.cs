@@ -1,0 +1,7 @@
+namespace Launcher.Models
+{
+    public class Item
+    {
+        public string Text { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Launcher.Services
+{
+    public interface ICloseApplication
+    {
+        void CloseApplication();
+    }
+}

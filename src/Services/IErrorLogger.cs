@@ -1,0 +1,9 @@
+using System;
+
+namespace Launcher.Services
+{
+    public interface IErrorLogger
+    {
+        void ErrorException(string message, Exception exception);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Launcher.Services
+{
+    public interface IErrorMessage
+    {
+        void ShowError(string message);
+    }
+}

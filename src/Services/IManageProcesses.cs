@@ -1,0 +1,8 @@
+namespace Launcher.Services
+{
+    public interface IManageProcesses
+    {
+        bool IsAlreadyRunning();
+        void UpdateRestart();
+    }
+}

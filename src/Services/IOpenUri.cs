@@ -1,0 +1,7 @@
+namespace Launcher.Services
+{
+    public interface IOpenUri
+    {
+        void OpenUri(string uri);
+    }
+}
