@@ -20,6 +20,12 @@ namespace HeadlessHost
     public static class HeadlessPlatform
     {
         /// <summary>
+        /// Held by whoever runs as the main thread: the head while it builds App, and each
+        /// main-thread call, so these run one at a time as on a UI thread.
+        /// </summary>
+        public static readonly object MainThread = new object();
+
+        /// <summary>
         /// Sets Device.PlatformServices and registers the platform's services; call before App.
         /// </summary>
         public static void Init()
@@ -34,9 +40,13 @@ namespace HeadlessHost
 
     class PlatformServices : IPlatformServices
     {
-        // Every call runs at once on the caller's thread.
+        // A call runs at once on the caller's thread, once the main thread is free.
         public bool IsInvokeRequired => false;
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action)
+        {
+            lock (HeadlessPlatform.MainThread)
+                action();
+        }
         public Ticker CreateTicker() => new TimerTicker();
         public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
         public string GetHash(string input) => GetMD5Hash(input);

@@ -5,6 +5,8 @@ using System.Threading;
 using HeadlessHost;
 
 HeadlessPlatform.Init();
-var app = new Launcher.App();
+Launcher.App app;
+lock (HeadlessPlatform.MainThread)
+    app = new Launcher.App();
 Console.WriteLine("Showing " + (app.MainPage?.GetType().Name ?? "no page"));
 Thread.Sleep(Timeout.Infinite);

@@ -55,7 +55,8 @@ namespace Launcher.Tests
             GC.WaitForPendingFinalizers();
             GC.Collect();
             while (Errors.TryDequeue(out _)) { }
-            return new App();
+            lock (HeadlessHost.HeadlessPlatform.MainThread)
+                return new App();
         }
 
         public static IEnumerable<Element> Descendants(Element element)
@@ -103,11 +104,12 @@ namespace Launcher.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllText(path, file.Value);
             }
-            var info = new ProcessStartInfo("python3") { RedirectStandardOutput = true, UseShellExecute = false };
+            var info = new ProcessStartInfo("python3") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             info.ArgumentList.Add(Path.Combine(RepoRoot, "stubs", "patch-server", "serve.py"));
             info.ArgumentList.Add(root);
             info.ArgumentList.Add(ProxyPort.ToString());
             _server = Process.Start(info);
+            _server.BeginErrorReadLine();
             Assert.StartsWith("Serving", _server.StandardOutput.ReadLine());
         }
 
