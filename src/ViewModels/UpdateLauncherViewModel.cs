@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Launcher.Services.Updater;
@@ -46,9 +47,10 @@ namespace Launcher.ViewModels
                     MessagingCenter.Send(this, Events.HasUpdate);
                     MessagingCenter.Send(this, Events.UpdateStarted);
                 });
-                var progress = new UriPatcher.ProgressData { UpdateInformation = new UriPatcher.UpdateInformation() };
-                foreach (var entry in outdated)
-                    progress.UpdateInformation.TotalBytesToDownload += entry.Size;
+                var progress = new UriPatcher.ProgressData
+                {
+                    UpdateInformation = new UriPatcher.UpdateInformation { TotalBytesToDownload = outdated.Sum(e => e.Size) }
+                };
                 await patcher.Download(outdated, progress, CancellationToken.None);
                 Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(this, Events.UpdateFinished));
             }
