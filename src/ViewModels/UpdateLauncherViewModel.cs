@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Launcher.Services.Updater;
@@ -47,11 +46,7 @@ namespace Launcher.ViewModels
                     MessagingCenter.Send(this, Events.HasUpdate);
                     MessagingCenter.Send(this, Events.UpdateStarted);
                 });
-                var progress = new UriPatcher.ProgressData
-                {
-                    UpdateInformation = new UriPatcher.UpdateInformation { TotalBytesToDownload = outdated.Sum(e => e.Size) }
-                };
-                await patcher.Download(outdated, progress, CancellationToken.None);
+                await patcher.Download(outdated, UriPatcher.NewProgress(outdated), CancellationToken.None);
                 Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(this, Events.UpdateFinished));
             }
             catch (Exception e)

@@ -47,10 +47,7 @@ namespace Launcher.Services.Updater
         async Task Update(bool compareHashes, CancellationToken token)
         {
             var (main, vanilla) = await FindOutdated(compareHashes, token);
-            var progress = new UriPatcher.ProgressData
-            {
-                UpdateInformation = new UriPatcher.UpdateInformation { TotalBytesToDownload = main.Concat(vanilla).Sum(e => e.Size) }
-            };
+            var progress = UriPatcher.NewProgress(main.Concat(vanilla));
             await _patcher.Download(main, progress, token);
             await _vanillaPatcher.Download(vanilla, progress, token);
             _updateAvailable = false;

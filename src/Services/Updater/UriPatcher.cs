@@ -107,6 +107,14 @@ namespace Launcher.Services.Updater
         }
 
         /// <summary>
+        /// Progress that starts at nothing done out of the entries' total size.
+        /// </summary>
+        public static ProgressData NewProgress(IEnumerable<PatchEntry> entries) => new ProgressData
+        {
+            UpdateInformation = new UpdateInformation { TotalBytesToDownload = entries.Sum(e => e.Size) }
+        };
+
+        /// <summary>
         /// Fetches each entry into a temporary file, then moves it into place. Progress carries on
         /// from what the given ProgressData already counts.
         /// </summary>
