@@ -40,8 +40,18 @@ namespace Launcher.ViewModels
         {
             IsLoggedIn = DependencyService.Get<IAccount>()?.IsLoggedIn() ?? false;
 
-            MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdateAvailable, model => UpdateRequired = true);
-            MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdateStarted, model => UpdateRequired = true);
+            MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdateAvailable, model =>
+            {
+                UpdateRequired = true;
+                UpdateError = false;
+                UpdateErrorMessage = null;
+            });
+            MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdateStarted, model =>
+            {
+                UpdateRequired = true;
+                UpdateError = false;
+                UpdateErrorMessage = null;
+            });
             MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdatePaused, model => UpdateRequired = true);
             MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdateCompleted, model =>
             {

@@ -171,11 +171,12 @@ namespace Launcher.ViewModels
             };
 
             // IndexOf gives -1 for a saved width not in the list, for example 1440. That switches
-            // the screen to manual entry.
+            // the screen to manual entry, which shows the saved width.
             ResolutionsListSelectedIndex = ResolutionsList.IndexOf(ResolutionValue);
             if (ResolutionsListSelectedIndex <= -1)
             {
                 ManualResolutionChecked = true;
+                ManualResolutionValue = ResolutionValue.ToString();
             }
         }
 

@@ -125,8 +125,8 @@ namespace Launcher.Tests
             var settings = (SettingsViewModel)Find<SettingsView>(page).BindingContext;
             settings.InstallationDirectory = NewFolder();
             settings.OnSaveButton.Execute(null);
-            WaitFor(() => game.GetCheckResultString == "Update required", "the recheck");
-            Assert.True(panel.UpdateRequired);
+            WaitFor(() => game.GetCheckResultString == "Update required" && panel.UpdateErrorMessage == null, "the recheck to clear Invalid Path");
+            Assert.Equal((true, false), (panel.UpdateRequired, panel.UpdateError));
         }
 
         [Fact]

@@ -78,7 +78,10 @@ namespace Launcher.Tests
         public void AManualResolutionThatIsNotANumberSaves1024()
         {
             var (_, _, settings) = OpenSettings(new SettingsModel { Resolution = 1440 });
-            Assert.True(settings.ManualResolutionChecked);
+            Assert.Equal((true, "1440"), (settings.ManualResolutionChecked, settings.ManualResolutionValue));
+            settings.FullscreenChecked = true;
+            settings.OnSaveButton.Execute(null);
+            Assert.Equal(1440, new JsonSettings().Load().Resolution);
             settings.ManualResolutionValue = "wide";
             settings.OnSaveButton.Execute(null);
             Assert.Equal(1024, new JsonSettings().Load().Resolution);
