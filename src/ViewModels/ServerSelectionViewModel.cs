@@ -40,25 +40,10 @@ namespace Launcher.ViewModels
         {
             IsLoggedIn = DependencyService.Get<IAccount>()?.IsLoggedIn() ?? false;
 
-            MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdateAvailable, model =>
-            {
-                UpdateRequired = true;
-                UpdateError = false;
-                UpdateErrorMessage = null;
-            });
-            MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdateStarted, model =>
-            {
-                UpdateRequired = true;
-                UpdateError = false;
-                UpdateErrorMessage = null;
-            });
+            MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdateAvailable, model => SetUpdateRequiredAndClearError(true));
+            MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdateStarted, model => SetUpdateRequiredAndClearError(true));
             MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdatePaused, model => UpdateRequired = true);
-            MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdateCompleted, model =>
-            {
-                UpdateRequired = false;
-                UpdateError = false;
-                UpdateErrorMessage = null;
-            });
+            MessagingCenter.Subscribe<UpdateGameViewModel>(this, UpdateGameViewModel.Events.UpdateCompleted, model => SetUpdateRequiredAndClearError(false));
             MessagingCenter.Subscribe<UpdateGameViewModel, string>(this, UpdateGameViewModel.Events.UpdateError, (model, message) =>
             {
                 UpdateError = true;
@@ -67,6 +52,13 @@ namespace Launcher.ViewModels
             });
 
             LaunchCommand = new Command(Launch);
+        }
+
+        void SetUpdateRequiredAndClearError(bool updateRequired)
+        {
+            UpdateRequired = updateRequired;
+            UpdateError = false;
+            UpdateErrorMessage = null;
         }
 
         /// <summary>
