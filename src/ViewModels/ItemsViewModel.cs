@@ -69,8 +69,9 @@ namespace Launcher.ViewModels
                     Items.Add(item);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DependencyService.Get<Services.IErrorLogger>().ErrorException("Error when loading items", ex);
             }
             finally
             {

@@ -28,7 +28,8 @@ namespace Launcher.ViewModels
             });
             MessagingCenter.Subscribe<SettingsViewModel>(this, SettingsViewModel.Events.VerifyPhoenixFiles, (model) =>
             {
-                _updater?.Verify(_cancellationToken);
+                _cancellationTokenSource = new System.Threading.CancellationTokenSource();
+                _updater?.Verify(_cancellationTokenSource.Token).ContinueWith(t => DependencyService.Get<IErrorLogger>().ErrorException("Error when verifying game client", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
             });
             CurrentJob = "waiting for user...";
             ProgressTotal = 0;
@@ -166,7 +167,7 @@ namespace Launcher.ViewModels
                 {
                     _updater = new GameUpdater(CreateUpdateSettings(), OnUpdateAction);
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is UriPatcher.InstallDirectoryException))
                 {
                     UpdateIsAvailable = false;
                     UpdateCheckResult = UpdateModel.UpdateCheckResultEnum.PatcherException;
@@ -190,12 +191,12 @@ namespace Launcher.ViewModels
         }
         GameUpdater.Settings CreateUpdateSettings()
         {
-            var patchUriBase = "http://patch.example/Client/";
+            var patchUriBase = "https://patch.example/Client/";
             return new GameUpdater.Settings()
             {
                 ClientDirectory = _installationDirectory,
                 PatchHostUrl = patchUriBase,
-                PatchHostVanillaUrl = "http://vanilla-patch.example/patch/",
+                PatchHostVanillaUrl = "https://vanilla-patch.example/patch/",
                 PatchFileName = "manifest.json.7z",
                 PatchFileNameVanilla = "PList.gz",
             };
@@ -203,7 +204,7 @@ namespace Launcher.ViewModels
         Task UpdateCheck()
         {
             //already running task, so return
-            if (_updateTask?.Status == TaskStatus.Running)
+            if (_updateTask?.IsCompleted == false)
                 return _updateTask;
             _cancellationToken = default;
 
@@ -223,11 +224,19 @@ namespace Launcher.ViewModels
                     MessagingCenter.Send(this, UpdateGameViewModel.Events.UpdateError, "Invalid Path");
                     return;
                 }
+                catch (Exception ex)
+                {
+                    UpdateIsAvailable = false;
+                    UpdateCheckResult = UpdateModel.UpdateCheckResultEnum.PatcherException;
+                    LastErrorMessage = ex.Message;
+                    MessagingCenter.Send(this, UpdateGameViewModel.Events.UpdateError, ex.Message);
+                    return;
+                }
                 if (UpdateIsAvailable)
                     MessagingCenter.Send(this, UpdateGameViewModel.Events.UpdateAvailable);
                 else
                     MessagingCenter.Send(this, UpdateGameViewModel.Events.UpdateCompleted);
-            }, _cancellationToken);
+            }, _cancellationToken).Unwrap();
             return _updateTask;
         }
 

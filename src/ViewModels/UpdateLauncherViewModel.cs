@@ -37,7 +37,7 @@ namespace Launcher.ViewModels
         {
             try
             {
-                var patcher = new UriPatcher(AppDomain.CurrentDomain.BaseDirectory, "http://patch.example/Launcher/", "manifest.json.7z", OnProgress);
+                var patcher = new UriPatcher(AppDomain.CurrentDomain.BaseDirectory, "https://patch.example/Launcher/", "manifest.json.7z", OnProgress);
                 var outdated = patcher.FindOutdated(await patcher.GetPatchList(CancellationToken.None), false);
                 if (outdated.Count == 0)
                     return;

@@ -98,8 +98,8 @@ namespace Launcher.Tests
             var settings = new GameUpdater.Settings
             {
                 ClientDirectory = install,
-                PatchHostUrl = "http://patch.example/Client/",
-                PatchHostVanillaUrl = "http://vanilla-patch.example/patch/",
+                PatchHostUrl = "https://patch.example/Client/",
+                PatchHostVanillaUrl = "https://vanilla-patch.example/patch/",
                 PatchFileName = "manifest.json.7z",
                 PatchFileNameVanilla = "PList.gz",
             };
@@ -134,8 +134,11 @@ namespace Launcher.Tests
         {
             StopServer();
             var (page, game, panel) = Start(NewFolder());
+            WaitFor(() => game.GetCheckResultString.StartsWith("Patch server error: ") && panel.UpdateError, "the check's error");
+            var updated = false;
+            game.PropertyChanged += (s, e) => updated |= game.IsUpdating;
             game.UpdateCommand.Execute(null);
-            WaitFor(() => game.GetCheckResultString.StartsWith("Patch server error: "), "the error");
+            WaitFor(() => updated && !game.IsUpdating && game.GetCheckResultString.StartsWith("Patch server error: "), "the update's error");
             Assert.True(panel.UpdateError);
             WaitFor(() => Errors.Any(e => e.StartsWith("Error: ")), "the launcher update's error");
             Assert.Same(page, Application.Current.MainPage);

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Launcher;
 using Launcher.Models;
@@ -32,6 +33,7 @@ namespace Launcher.Tests
         public static readonly int ProxyPort = FreePort();
         public static string RepoRoot { get; } = FindRepoRoot();
         static Process _server;
+        static string _certificateRoot;
 
         static TestPlatform()
         {
@@ -90,7 +92,8 @@ namespace Launcher.Tests
         }
 
         /// <summary>
-        /// Runs stubs/patch-server on root (files given as host/folder/path => content).
+        /// Runs stubs/patch-server on root (files given as host/folder/path => content), all runs
+        /// with the first run's certificate, which the current user's root store trusts until exit.
         /// </summary>
         public static void StartServer(IDictionary<string, string> files)
         {
@@ -104,6 +107,9 @@ namespace Launcher.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllText(path, file.Value);
             }
+            foreach (var name in new[] { "patch-server.pem", "patch-server.key" })
+                if (_certificateRoot != null)
+                    File.Copy(Path.Combine(_certificateRoot, name), Path.Combine(root, name));
             var info = new ProcessStartInfo("python3") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             info.ArgumentList.Add(Path.Combine(RepoRoot, "stubs", "patch-server", "serve.py"));
             info.ArgumentList.Add(root);
@@ -111,6 +117,17 @@ namespace Launcher.Tests
             _server = Process.Start(info);
             _server.BeginErrorReadLine();
             Assert.StartsWith("Serving", _server.StandardOutput.ReadLine());
+            if (_certificateRoot == null)
+                Trust(_certificateRoot = root);
+        }
+
+        static void Trust(string root)
+        {
+            var certificate = X509Certificate2.CreateFromPem(File.ReadAllText(Path.Combine(root, "patch-server.pem")));
+            var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(certificate);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => store.Remove(certificate);
         }
 
         public static void StopServer()
