@@ -107,8 +107,8 @@ namespace Launcher.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllText(path, file.Value);
             }
-            foreach (var name in new[] { "patch-server.pem", "patch-server.key" })
-                if (_certificateRoot != null)
+            if (_certificateRoot != null)
+                foreach (var name in new[] { "patch-server.pem", "patch-server.key" })
                     File.Copy(Path.Combine(_certificateRoot, name), Path.Combine(root, name));
             var info = new ProcessStartInfo("python3") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             info.ArgumentList.Add(Path.Combine(RepoRoot, "stubs", "patch-server", "serve.py"));
