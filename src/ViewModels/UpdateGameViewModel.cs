@@ -144,9 +144,9 @@ namespace Launcher.ViewModels
                 CurrentJob = progressData.CurrentFileName;
                 CurrentTask = progressData.CurrentTask;
                 RemainingMBytes = string.Format("{0:#,##0}MB", ((totalBytesToDownload - (progressData.CompletedBytes + progressData.CurrentBytes)) / 1024 / 1024));
-                ProgressTotal = ((double)progressData.CompletedBytes + (double)progressData.CurrentBytes) / Math.Max(1,totalBytesToDownload);
+                ProgressTotal = ((double)progressData.CompletedBytes + progressData.CurrentBytes) / Math.Max(1,totalBytesToDownload);
                 ProgressTotalPercentage = string.Format("{0:0.00}%", 100 * ProgressTotal);
-                ProgressSub = (double)(progressData.CurrentFilePercentage / 100d);
+                ProgressSub = progressData.CurrentFilePercentage / 100d;
                 ProgressSubPercentage = string.Format("{0:##.##}%", progressData.CurrentFilePercentage);
                 var time = TimeSpan.FromSeconds(progressData.TimeRemaining);
                 TimeRemaining = $"(~{time.Humanize(1, minUnit: Humanizer.Localisation.TimeUnit.Second)})";
@@ -191,11 +191,10 @@ namespace Launcher.ViewModels
         }
         GameUpdater.Settings CreateUpdateSettings()
         {
-            var patchUriBase = "https://patch.example/Client/";
             return new GameUpdater.Settings()
             {
                 ClientDirectory = _installationDirectory,
-                PatchHostUrl = patchUriBase,
+                PatchHostUrl = "https://patch.example/Client/",
                 PatchHostVanillaUrl = "https://vanilla-patch.example/patch/",
                 PatchFileName = "manifest.json.7z",
                 PatchFileNameVanilla = "PList.gz",
