@@ -20,7 +20,7 @@ namespace Launcher.ViewModels
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public double Scale { get; set; } = 1.0f;
+        public double Scale { get; set; } = 1.0;
 	    public bool LauncherUpdateAvailable { get; set; } = false;
         public ICommand LauncherShowUpdateCommand { get; set; }
 	    public string Version { get; set; }
