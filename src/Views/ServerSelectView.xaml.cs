@@ -20,9 +20,7 @@ namespace Launcher.Views
             // BindingContext element and the element named "Root". Before it, both are null.
             InitializeComponent();
 
-            var viewModel = (BindingContext as ServerSelectionViewModel);
-
-            var root = (StackLayout)FindByName("Root");
+            var viewModel = BindingContext as ServerSelectionViewModel;
 
             foreach (var s in viewModel.AvailableServers)
             {
@@ -52,7 +50,7 @@ namespace Launcher.Views
                 Grid.SetColumn(descriptionLabel, 1);
                 container.Children.Add(nameLabel);
                 container.Children.Add(descriptionLabel);
-                root.Children.Add(container);
+                Root.Children.Add(container);
                 _labels.Add(nameLabel);
             }
         }
