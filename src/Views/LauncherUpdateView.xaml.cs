@@ -1,15 +1,5 @@
-using Serilog;
-using Serilog.Filters;
-
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Launcher.ViewModels;
-using Launcher.Models;
-using Launcher.Helpers;
-using Launcher.Views;
-using Newtonsoft.Json;
-using System.Net.NetworkInformation;
-
 
 namespace Launcher.Views
 {
