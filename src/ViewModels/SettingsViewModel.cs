@@ -71,7 +71,7 @@ namespace Launcher.ViewModels
                     var path = Path.Combine(InstallationDirectory, "Mir2Config.ini");
                     DependencyService.Get<IOpenUri>().OpenUri(path);
                 }
-                catch (Exception e){} 
+                catch (Exception){} 
             });
 
             OnSaveButton = new Command(o => 
